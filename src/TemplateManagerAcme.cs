@@ -208,10 +208,11 @@ namespace Ellemex.MovieWizardLibrary
             {
                 // The file count is the change detector: if it matches the last complete scan, the
                 // current maps are kept. Adding one file and removing another leaves the count the
-                // same, so no rescan happens.
+                // same, so no rescan happens. An instance that has not scanned yet has no maps and
+                // scans anyway.
                 int currentlyScannedTemplateFilesCount = GetTemplateFilesCount();
 
-                if (currentlyScannedTemplateFilesCount == lastScannedTemplateFilesCount)
+                if (currentlyScannedTemplateFilesCount == lastScannedTemplateFilesCount && m_GuidToMenuTemplateInfoMap != null)
                 {
                     RaiseTemplateScanFinished();
                     return;
@@ -224,6 +225,7 @@ namespace Ellemex.MovieWizardLibrary
 
                 if (aborting)
                 {
+                    aborting = false;
                     RaiseTemplateScanFinished();
                     return;
                 }
@@ -257,6 +259,7 @@ namespace Ellemex.MovieWizardLibrary
                                 acmeMaster = null;
                             }
                             CleanMaps();
+                            aborting = false;
                             RaiseTemplateScanFinished();
                             return;
                         }
@@ -265,6 +268,15 @@ namespace Ellemex.MovieWizardLibrary
                         // wizard template to a menu already in m_GuidToMenuTemplateInfoMap.
                         ScanMenuTemplates(acmeEnum, acmeMaster);
                         ScanMovieWizardTemplates(acmeEnum, acmeMaster);
+
+                        // An abort during the wizard enumeration leaves this generation incomplete.
+                        if (aborting)
+                        {
+                            CleanMaps();
+                            aborting = false;
+                            RaiseTemplateScanFinished();
+                            return;
+                        }
 
                         iCountSuccess++;
                     }
@@ -380,9 +392,10 @@ namespace Ellemex.MovieWizardLibrary
             }
             catch (Exception ex)
             {
-                // Any failure, including one from a single template, ends the menu scan for this
-                // generation; entries added so far stay.
+                // Any failure, including one from a single template, ends the menu scan and fails
+                // this generation in ScanTemplates.
                 Trace.TraceInformation(ex.ToString());
+                throw;
             }
         }
 
@@ -749,8 +762,8 @@ namespace Ellemex.MovieWizardLibrary
             get
             {
                 // Triggers no scan and returns the values of the current map, which a later scan
-                // replaces rather than changes.
-                return LabelToMoveWizardTemplateMap.Values;
+                // replaces rather than changes; empty before the first scan.
+                return LabelToMoveWizardTemplateMap != null ? LabelToMoveWizardTemplateMap.Values : Enumerable.Empty<MovieWizardTemplateInfo>();
             }
         }
 

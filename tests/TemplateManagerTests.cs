@@ -69,13 +69,15 @@ namespace Ellemex.MovieWizardLibrary.Tests
         {
             CompositionContainer container = Compose(new AppStore(), "menu.SD.4.3.TPL", "wizard_4_3.NMWT");
             ITemplateScanner scanner = container.GetExportedValue<ITemplateScanner>();
+            ITemplateManager manager = container.GetExportedValue<ITemplateManager>();
+            Assert.Empty(manager.MovieWizardTemplateInfos);
             int scannedCount = 0;
             scanner.TemplatesScanned += (sender, e) => scannedCount++;
 
             Assert.Equal(Generations, CountScanFinished(scanner));
             Assert.Equal(0, scannedCount);
             Assert.False(scanner.Scanned);
-            Assert.Empty(container.GetExportedValue<ITemplateManager>().MovieWizardTemplateInfos);
+            Assert.Empty(manager.MovieWizardTemplateInfos);
         }
 
         [Fact]
@@ -154,8 +156,10 @@ namespace Ellemex.MovieWizardLibrary.Tests
             AppStore appStore = new AppStore();
             ITemplateScanner scanner = Compose(appStore).GetExportedValue<ITemplateScanner>();
 
+            // The reset count matches the empty folder, but an instance that has never scanned
+            // still scans once.
             appStore.Inactivate(new SerialNumber(EllemexProductId.Movie_Wizard));
-            AppDomain.CurrentDomain.SetData("counts", new[] { CountScanFinished(scanner) });
+            AppDomain.CurrentDomain.SetData("counts", new[] { CountScanFinished(scanner), CountScanFinished(scanner) });
         }
 
         private static void ActivatedWhilePluginsLoad()
@@ -175,7 +179,7 @@ namespace Ellemex.MovieWizardLibrary.Tests
         public void MovieWizardLicenceChangeMakesTheNextScanOfAnUnchangedFolderStop()
         {
             Assert.Equal(new[] { Generations, 1 }, RunInOwnDomain(OtherProductThenMovieWizardActivated));
-            Assert.Equal(new[] { 1 }, RunInOwnDomain(MovieWizardInactivated));
+            Assert.Equal(new[] { Generations, 1 }, RunInOwnDomain(MovieWizardInactivated));
             Assert.Equal(new[] { Generations, 1 }, RunInOwnDomain(ActivatedWhilePluginsLoad));
         }
     }
