@@ -78,7 +78,7 @@ namespace Ellemex.MovieWizardLibrary
         /// <summary>
         /// Keyed by label; a label seen again is merged into the existing entry.
         /// </summary>
-        private Dictionary<String, MovieWizardTemplateInfo> labelToMoveWizardTemplateMap;
+        private Dictionary<String, MovieWizardTemplateInfo> labelToMovieWizardTemplateMap;
 
         // member needed by IsAborting property
         private volatile bool aborting;
@@ -131,7 +131,7 @@ namespace Ellemex.MovieWizardLibrary
             }
         }
 
-        private Dictionary<Guid, Dictionary<_ACMEGUIDplusVariant, MenuTemplateInfo>> GuidToMenuTemplateFileMap
+        private Dictionary<Guid, Dictionary<_ACMEGUIDplusVariant, MenuTemplateInfo>> GuidToMenuTemplateInfoMap
         {
             get
             {
@@ -147,11 +147,11 @@ namespace Ellemex.MovieWizardLibrary
             }
         }
 
-        private Dictionary<String, MovieWizardTemplateInfo> LabelToMoveWizardTemplateMap
+        private Dictionary<String, MovieWizardTemplateInfo> LabelToMovieWizardTemplateMap
         {
             get
             {
-                return labelToMoveWizardTemplateMap;
+                return labelToMovieWizardTemplateMap;
             }
         }
 
@@ -327,7 +327,7 @@ namespace Ellemex.MovieWizardLibrary
         {
             m_GuidToMenuTemplateInfoMap = new Dictionary<Guid, Dictionary<_ACMEGUIDplusVariant, MenuTemplateInfo>>();
 
-            labelToMoveWizardTemplateMap = new Dictionary<String, MovieWizardTemplateInfo>();
+            labelToMovieWizardTemplateMap = new Dictionary<String, MovieWizardTemplateInfo>();
             m_GuidToMovieWizardTemplateFileMap = new Dictionary<_ACMEGUIDplusVariant, string>();
 
             categoryToCountMap = new Dictionary<string, int>();
@@ -511,7 +511,7 @@ namespace Ellemex.MovieWizardLibrary
             }
 
             // Traced per generation, so it is logged after every pass that has found nothing yet.
-            if (labelToMoveWizardTemplateMap.Count < 1)
+            if (labelToMovieWizardTemplateMap.Count < 1)
             {
                 Trace.TraceError("no movie wizard templates available");
             }
@@ -549,9 +549,9 @@ namespace Ellemex.MovieWizardLibrary
 
                 // Name and Category come from the first variant seen for a label; later variants
                 // only add ids, durations and menus.
-                if (labelToMoveWizardTemplateMap.ContainsKey(label))
+                if (labelToMovieWizardTemplateMap.ContainsKey(label))
                 {
-                    info = labelToMoveWizardTemplateMap[label];
+                    info = labelToMovieWizardTemplateMap[label];
                 }
                 else
                 {
@@ -612,7 +612,7 @@ namespace Ellemex.MovieWizardLibrary
                 }
 
                 // A duplicate id returns here, before the label is added to
-                // labelToMoveWizardTemplateMap.
+                // labelToMovieWizardTemplateMap.
                 if (is4By3)
                 {
                     if (GuidToMovieWizardTemplateFileMap.ContainsKey(info.Guid4By3))
@@ -634,9 +634,9 @@ namespace Ellemex.MovieWizardLibrary
                 }
 
                 // A label already present was updated in place above.
-                if (!labelToMoveWizardTemplateMap.ContainsKey(info.Label))
+                if (!labelToMovieWizardTemplateMap.ContainsKey(info.Label))
                 {
-                    labelToMoveWizardTemplateMap.Add(info.Label, info);
+                    labelToMovieWizardTemplateMap.Add(info.Label, info);
                 }
             }
             catch (Exception ex)
@@ -726,9 +726,9 @@ namespace Ellemex.MovieWizardLibrary
 
             ScanTemplatesWithWaitingUI();
 
-            if (GuidToMenuTemplateFileMap.ContainsKey(templateId.guid))
+            if (GuidToMenuTemplateInfoMap.ContainsKey(templateId.guid))
             {
-                foreach (KeyValuePair<_ACMEGUIDplusVariant, MenuTemplateInfo> pair in GuidToMenuTemplateFileMap[templateId.guid])
+                foreach (KeyValuePair<_ACMEGUIDplusVariant, MenuTemplateInfo> pair in GuidToMenuTemplateInfoMap[templateId.guid])
                 {
                     _ACMEGUIDplusVariant acmeVariant = pair.Key;
 
@@ -753,7 +753,7 @@ namespace Ellemex.MovieWizardLibrary
                 ScanTemplatesWithWaitingUI();
                 // Null when nothing was found; otherwise whichever entry the dictionary enumerates
                 // first.
-                return LabelToMoveWizardTemplateMap.Count > 0 ? LabelToMoveWizardTemplateMap.Values.First() : null;
+                return LabelToMovieWizardTemplateMap.Count > 0 ? LabelToMovieWizardTemplateMap.Values.First() : null;
             }
         }
 
@@ -763,7 +763,7 @@ namespace Ellemex.MovieWizardLibrary
             {
                 // Triggers no scan and returns the values of the current map, which a later scan
                 // replaces rather than changes; empty before the first scan.
-                return LabelToMoveWizardTemplateMap != null ? LabelToMoveWizardTemplateMap.Values : Enumerable.Empty<MovieWizardTemplateInfo>();
+                return LabelToMovieWizardTemplateMap != null ? LabelToMovieWizardTemplateMap.Values : Enumerable.Empty<MovieWizardTemplateInfo>();
             }
         }
 
@@ -772,9 +772,9 @@ namespace Ellemex.MovieWizardLibrary
             ScanTemplatesWithWaitingUI();
 
             // Null, empty and unknown labels return null.
-            if (!String.IsNullOrEmpty(templateLabel) && LabelToMoveWizardTemplateMap.ContainsKey(templateLabel))
+            if (!String.IsNullOrEmpty(templateLabel) && LabelToMovieWizardTemplateMap.ContainsKey(templateLabel))
             {
-                return LabelToMoveWizardTemplateMap[templateLabel];
+                return LabelToMovieWizardTemplateMap[templateLabel];
             }
 
             return null;
