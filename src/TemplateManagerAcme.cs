@@ -730,11 +730,9 @@ namespace Ellemex.MovieWizardLibrary
             {
                 foreach (KeyValuePair<_ACMEGUIDplusVariant, MenuTemplateInfo> pair in GuidToMenuTemplateInfoMap[templateId.guid])
                 {
-                    _ACMEGUIDplusVariant acmeVariant = pair.Key;
-
                     // variantKey is compared element by element, so the 4:3 and 16:9 variants of
                     // one menu stay distinct.
-                    if (acmeVariant.guid.Equals(templateId.guid) && pair.Key.variantKey.ToList().EqualAll(templateId.variantKey.ToList()))
+                    if (pair.Key.guid.Equals(templateId.guid) && pair.Key.variantKey.ToList().EqualAll(templateId.variantKey.ToList()))
                     {
                         parser.ApplyTemplate(pair.Value.TemplateFile, project);
                         break;
