@@ -576,8 +576,8 @@ namespace Ellemex.MovieWizardLibrary
                     info.Guid4By3 = guidPlus;
                     // The metadata double is multiplied by 10,000,000 and truncated, so 2.5
                     // becomes 25,000,000.
-                    info.IntroDuration = (ulong)((double)acmeMetaData.GetItemByIdentifierUnicode("IntroDuration") * 10000000.0);
-                    info.OutroDuration = (ulong)((double)acmeMetaData.GetItemByIdentifierUnicode("OutroDuration") * 10000000.0);
+                    info.IntroDuration = (ulong)((double)acmeMetaData.GetItemByIdentifierUnicode("IntroDuration") * TimeSpan.TicksPerSecond);
+                    info.OutroDuration = (ulong)((double)acmeMetaData.GetItemByIdentifierUnicode("OutroDuration") * TimeSpan.TicksPerSecond);
                     // The category count at the moment the 4:3 variant is read, e.g. 3 for the
                     // third label in its category.
                     info.Position = categoryToCountMap[info.Category];
